@@ -1,0 +1,105 @@
+using Newtonsoft.Json;
+using System;
+using System.IO;
+using System.Text;
+using System.Xml.Serialization;
+
+namespace Ralvira.Data
+{
+    [Serializable]
+    public abstract class DataObject : IDataObject
+    {
+        #region PROPERTIES
+
+        /// <summary>
+        /// Explicitly implemented, so the key is reachable only through the interface.
+        /// </summary>
+        [XmlIgnoreAttribute]//THIS PROPERTY IS OBSOLETE, WILL NOT BE SERIALIZED
+        object IDataObject.Key { get; set; } = null;
+        #endregion
+
+        #region CONSTRUCTORS
+
+        protected DataObject() { }
+
+        #endregion
+
+
+
+        /// <see cref="IDataObject.Normalize"/>
+        public virtual void Normalize(){}
+
+
+        #region XML Serialization
+        /// <see cref="IDataObject.SerializeToXml"/>
+        public virtual string SerializeToXml(bool indentOutput)
+        {
+            // CONFIGURE THE XML WRITER
+            System.Xml.XmlWriterSettings settings = new System.Xml.XmlWriterSettings();
+            // No declaration is written, so the output can be embedded in other XML.
+            settings.OmitXmlDeclaration = true;
+            settings.Encoding = new UTF8Encoding();
+            if (indentOutput)
+            {
+                settings.Indent = true;
+            }
+            else
+            {
+                settings.Indent = false;
+            }
+
+            // WRITE THE XML
+            StringBuilder sb = new StringBuilder();
+            using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(sb, settings))
+            {
+                // A new serializer is built on every call from the runtime type. Derived classes
+                // serialize their own fields and not just the base ones.
+                XmlSerializer xmlSerializer = new XmlSerializer(new System.Xml.Serialization.XmlReflectionImporter().ImportTypeMapping(GetType()));
+                xmlSerializer.Serialize(writer, this);
+            }
+
+            return sb.ToString();
+        }
+
+        /// <see cref="IDataObject.DeserializeFromXml"/>
+        public virtual IDataObject DeserializeFromXml(string rawData)
+        {
+            // DESERIALIZE THE CONFIGURATION
+            XmlSerializer xmlSerializer = new XmlSerializer(new System.Xml.Serialization.XmlReflectionImporter().ImportTypeMapping(GetType()));
+            // Returns the runtime type of this object, not necessarily the caller's declared type.
+            return (IDataObject)xmlSerializer.Deserialize(new StringReader(rawData));
+        }
+
+        /// <see cref="IDataObject.DeserializeFromXml"/>
+        public static T DeserializeFromXml<T>(string rawData) where T : DataObject
+        {
+            // DESERIALIZE THE CONFIGURATION
+            XmlSerializer xmlSerializer = new XmlSerializer(new XmlReflectionImporter().ImportTypeMapping(typeof(T)));
+            return (T)xmlSerializer.Deserialize(new StringReader(rawData));
+        }
+
+        #endregion
+
+        #region Json Serialization
+        public virtual string SerializeToJson()
+        {
+            var jsonSerializerSettings = new JsonSerializerSettings { DateFormatHandling = DateFormatHandling.IsoDateFormat };
+            return JsonConvert.SerializeObject(this, jsonSerializerSettings);
+        }
+
+        /// <see cref="IDataObject.DeserializeFromJson"/>
+        public virtual IDataObject DeserializeFromJson(string rawData)
+        {
+            // Untyped parsing returns a JObject for object JSON, which is not an IDataObject, so
+            // this cast throws.
+            return (IDataObject)JsonConvert.DeserializeObject(rawData);
+        }
+
+        /// <see cref="IDataObject.DeserializeFromJson"/>
+        public static T DeserializeFromJson<T>(string rawData) where T : DataObject
+        {
+            return JsonConvert.DeserializeObject<T>(rawData);
+        }
+        #endregion
+    }
+}

@@ -1,5 +1,6 @@
 using Ralvira;
 using Ralvira.Data;
+using VeltaLix.Properties;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using Ralvira.Data;
 using VeltaLix.Views;
@@ -31,6 +33,33 @@ namespace VeltaLix.ViewModels
                 if (changed)
                     TabIndexRequested?.Invoke(this, value ? 1 : 0);
             }
+        }
+
+        private List<InvoiceModel> _invoices;
+        /// <summary>
+        /// The invoices waiting in Ralvira, shown in the invoices tab.
+        /// </summary>
+        public List<InvoiceModel> Invoices
+        {
+            get { return _invoices ?? (_invoices = new List<InvoiceModel>()); }
+            set { _invoices = value; RaisePropertyChanged("Invoices"); }
+        }
+
+        public MenuViewModel()
+        {
+            // Loaded on the dispatcher as the payments tab loads its checks; a failure leaves the
+            // list empty.
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                try
+                {
+                    Invoices = RalviraConnect.RalviraController.SyncAPInvoices().Select(i => new InvoiceModel(i)).ToList();
+                }
+                catch
+                {
+                    return;
+                }
+            }));
         }
 
     }

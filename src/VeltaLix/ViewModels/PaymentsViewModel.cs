@@ -24,6 +24,10 @@ namespace VeltaLix.ViewModels
             /// only one run happens at a time.
             /// </summary>
             private BackgroundWorker _worker;             
+            /// <summary>
+            /// The QuickBooks session of a send run, opened by SendPayments and closed in its finally.
+            /// </summary>
+            private QBSessionManager sessionManager;
                 private string _attachmentsDirectory;
             private String attachmentsDirectory
             {

@@ -1,0 +1,7 @@
+namespace Ralvira.Data
+{
+    public enum DepositOption
+    {
+        CashReceipt
+    }
+}

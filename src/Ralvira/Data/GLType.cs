@@ -1,0 +1,11 @@
+namespace Ralvira.Data
+{
+    public enum GLType
+    {
+        Asset,
+        Liability,
+        Equity,
+        Income,
+        Expense
+    }
+}

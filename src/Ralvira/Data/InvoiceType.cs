@@ -1,0 +1,11 @@
+namespace Ralvira.Data
+{
+    public enum InvoiceType
+    {
+        Invoice,
+        CreditMemo,
+        DebitMemo,
+        Return,
+        FinanceCharge
+    }
+}

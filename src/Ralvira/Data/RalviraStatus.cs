@@ -1,0 +1,8 @@
+namespace Ralvira.Data
+{
+    public enum RalviraStatus
+    {
+        Inactive = 0,
+        Active = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ralvira.Data
+{
+    public enum ValuePosting
+    {
+        Required,
+        Optional
+    }
+}

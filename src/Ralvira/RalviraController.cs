@@ -120,7 +120,7 @@ namespace Ralvira
 
         /// <summary>
         /// Walks the trace from the last frame upward and returns the first frame not containing
-        /// "RunSync". Index 0 is never checked, so a single-line trace returns "NoMethodFound".
+        /// "RunSync". A trace with no such frame returns "NoMethodFound".
         /// </summary>
         public static string ExtractMethodNameFromStackTrace(string stackTrace)
         {
@@ -128,7 +128,7 @@ namespace Ralvira
                 return "unknown";
 
             var lines = stackTrace.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
-            for (int i = lines.Length - 1; i > 0; i--)
+            for (int i = lines.Length - 1; i >= 0; i--)
             {
                 if (!lines[i].Contains("RunSync"))      //filter out the Sync facade method
                     return ExtractMethodNameFromLine(lines[i]);
@@ -308,9 +308,10 @@ namespace Ralvira
 
         public async Task<bool> DeleteGLCode(GLCode glcode)
         {
+            // Deletion is a soft deactivation, as for dimensions: the code is marked inactive on the
+            // caller's object and sent to the same upsert endpoint as AddGLCode.
+            glcode.Active = false;
             string postBody = glcode.SerializeToJson();
-            // Sends the same PUT as AddGLCode. Whether this deletes depends on the record's Active
-            // flag, and a numeric reply parses as false.
             postBody = await PutResource($"/ChartOfAccounts?ignoreOverwrite=true", postBody);
             bool.TryParse(postBody, out bool success);
             return success;

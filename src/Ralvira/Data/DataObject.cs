@@ -90,9 +90,8 @@ namespace Ralvira.Data
         /// <see cref="IDataObject.DeserializeFromJson"/>
         public virtual IDataObject DeserializeFromJson(string rawData)
         {
-            // Untyped parsing returns a JObject for object JSON, which is not an IDataObject, so
-            // this cast throws.
-            return (IDataObject)JsonConvert.DeserializeObject(rawData);
+            // Parsed as the runtime type of this object, as DeserializeFromXml does.
+            return (IDataObject)JsonConvert.DeserializeObject(rawData, GetType());
         }
 
         /// <see cref="IDataObject.DeserializeFromJson"/>

@@ -133,8 +133,7 @@ namespace VeltaLix.Models
             }
 
             prefix = "";
-            // Leading zeros are lost here and in the prefix branch, so "CHK0042" becomes next
-            // number "CHK43".
+            // The rank is the digits' value only; GetNextCheckNumber keeps their width.
             return checkNumber.MakeInt();
         }
 
@@ -153,7 +152,8 @@ namespace VeltaLix.Models
                 {
                     string prefix;
                     var rightmostDigits = getRank(lastCheckNumber, out prefix);
-                    account.NextCheckNumber = prefix + (rightmostDigits + 1);
+                    // Padded to the width of the last number's digits, so "CHK0042" gives "CHK0043".
+                    account.NextCheckNumber = prefix + (rightmostDigits + 1).ToString().PadLeft(lastCheckNumber.Length - prefix.Length, '0');
                 }
                 else
                 {

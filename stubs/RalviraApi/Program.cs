@@ -117,7 +117,7 @@ public static class RalviraApiStub
         keyed.MapGet("/ChartOfAccounts", (int page, int pageSize, HttpContext c) =>
             page < 1 || pageSize < 1
                 ? Results.BadRequest("page starts at 1 and pageSize must be positive.")
-                : Results.Ok(Of(c).GLCodes.All().Where(g => (int)g["StatusID"] != 0).Skip((page - 1) * pageSize).Take(pageSize)));
+                : Results.Ok(Of(c).GLCodes.All().Where(g => (int?)g["StatusID"] != 0).Skip((page - 1) * pageSize).Take(pageSize)));
         keyed.MapPut("/Dimensions/Metadata", (JsonObject meta, HttpContext c) =>
             Upsert(Of(c).DimensionMetadata, Text(meta, "Code"), meta, "Status"));
         keyed.MapPut("/Dimensions", (JsonObject dimension, HttpContext c) =>

@@ -34,7 +34,13 @@ namespace Ralvira
         public RalviraEnvironment Environment
         {
             get { return _environment; }
-            set { _environment = value; }
+            set
+            {
+                // A new environment drops the cached URL, so the next read resolves its own.
+                if (_environment != value)
+                    _baseApiServiceUrl = null;
+                _environment = value;
+            }
         }
 
         /// <summary>
@@ -82,8 +88,7 @@ namespace Ralvira
         {
             get
             {
-                // The URL is resolved once and cached. Changing Environment afterwards does not
-                // change it unless the cache is still null.
+                // The URL is resolved once per environment and cached until Environment changes.
                 if (_baseApiServiceUrl == null)
                 {
                     switch (Environment)

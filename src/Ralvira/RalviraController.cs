@@ -226,9 +226,8 @@ namespace Ralvira
         /// </returns>
         public async Task<List<Property>> UpdateSyncSetting(Property property)
         {
-            // Type and Value go into the path unescaped, so a value containing '/' or '?' changes
-            // the URL. A null body sends a PUT with no content.
-            string data = await PutResource($"/SyncPreferences/{property.Type}/{property.Value}", null);
+            // Type and Value are escaped as path segments. A null body sends a PUT with no content.
+            string data = await PutResource($"/SyncPreferences/{Uri.EscapeDataString(property.Type)}/{Uri.EscapeDataString(property.Value)}", null);
             return DeserializeFromJson<List<Property>>(data);
         }
         #endregion
@@ -258,9 +257,8 @@ namespace Ralvira
 
         public async Task<bool> DeleteTerm(string termDescription)
         {
-            // The description is appended unescaped, so spaces or slashes in it change the request
-            // path.
-            string data = await DeleteResource($"/Terms/" + termDescription);
+            // The description is escaped as one path segment, slashes included.
+            string data = await DeleteResource($"/Terms/" + Uri.EscapeDataString(termDescription));
             if(bool.TryParse(data, out bool success))
                 return success;
             return false;

@@ -89,7 +89,7 @@ public static class RalviraApiStub
                 var preference = preferences.FirstOrDefault(p => string.Equals(p.Type, type, StringComparison.OrdinalIgnoreCase));
                 if (preference == null)
                     return Results.BadRequest($"Unknown sync preference \"{type}\".");
-                preference.Value = value;
+                preference.Value = Uri.UnescapeDataString(value);
                 return Results.Ok(preferences);
             }
         });
@@ -102,7 +102,8 @@ public static class RalviraApiStub
             return Results.Ok(Of(c).Terms.Upsert(description, term));
         });
         keyed.MapGet("/Terms", (HttpContext c) => Of(c).Terms.All());
-        keyed.MapDelete("/Terms/{description}", (string description, HttpContext c) => Of(c).Terms.Remove(description));
+        // A route value keeps an escaped '/' as %2F, so path segments are unescaped once more.
+        keyed.MapDelete("/Terms/{description}", (string description, HttpContext c) => Of(c).Terms.Remove(Uri.UnescapeDataString(description)));
 
         keyed.MapPut("/Vendors/v2", (JsonObject vendor, HttpContext c) =>
             Text(vendor, "VendorNumber") is string number

@@ -18,7 +18,7 @@ namespace VeltaLix.Tests
             string number = refNumber == null ? "" : $" RefNumber=\"{refNumber}\"";
             string accountRef = kind == "CheckRet" ? "AccountRef" : "BankAccountRef";
             return $"<{kind} TxnID=\"{Guid.NewGuid()}\" EditSequence=\"1\" TxnDate=\"{DateTime.Today.AddDays(-daysAgo):yyyy-MM-dd}\"{number} IsToBePrinted=\"false\">" +
-                $"<{accountRef} FullName=\"{account}\" /></{kind}>";
+                $"<{accountRef}{(account == null ? "" : $" FullName=\"{account}\"")} /></{kind}>";
         }
 
         private static CheckNumbers LoadCheckNumbers(params string[] records)
@@ -63,7 +63,9 @@ namespace VeltaLix.Tests
                 Record("BillPaymentCheckRet", "Payroll", "PR-9"),
                 Record("CheckRet", "Petty Cash", null),
                 Record("CheckRet", "Savings", "VOID"),
-                Record("CheckRet", "Checking", "2000", daysAgo: 60));
+                Record("CheckRet", "Checking", "2000", daysAgo: 60),
+                Record("BillPaymentCheckRet", null, "3000"),
+                Record("CheckRet", null, "3001"));
 
             Assert.Equal("1006", numbers.GetNextCheckNumber("Checking"));
             Assert.Equal("PR-78", numbers.GetNextCheckNumber("Payroll"));

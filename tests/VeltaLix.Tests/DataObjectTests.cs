@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Ralvira.Data;
 using Xunit;
 
@@ -34,7 +35,15 @@ namespace VeltaLix.Tests
             Assert.Contains("xmlns=\"RalviraAPI\"", xml);
             AssertSameInvoice(invoice, DataObject.DeserializeFromXml<Invoice>(xml));
             AssertSameInvoice(invoice, Assert.IsType<Invoice>(new Invoice().DeserializeFromXml(xml)));
+
+            // Repeated calls reuse the serializers built above instead of emitting new code.
+            int generated = GeneratedAssemblies();
+            for (int i = 0; i < 3; i++)
+                DataObject.DeserializeFromXml<Invoice>(new Invoice().DeserializeFromXml(invoice.SerializeToXml(false)).SerializeToXml(false));
+            Assert.Equal(generated, GeneratedAssemblies());
         }
+
+        private static int GeneratedAssemblies() => AppDomain.CurrentDomain.GetAssemblies().Count(a => a.IsDynamic && a.GetName().Name == "Microsoft.GeneratedCode");
 
         [Fact]
         public void Xml_LeavesOutIgnoredAndReadOnlyProperties()

@@ -52,9 +52,9 @@ namespace Ralvira.Data
             StringBuilder sb = new StringBuilder();
             using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(sb, settings))
             {
-                // A new serializer is built on every call from the runtime type. Derived classes
-                // serialize their own fields and not just the base ones.
-                XmlSerializer xmlSerializer = new XmlSerializer(new System.Xml.Serialization.XmlReflectionImporter().ImportTypeMapping(GetType()));
+                // The serializer is for the runtime type, and the framework caches it per type.
+                // Derived classes serialize their own fields and not just the base ones.
+                XmlSerializer xmlSerializer = new XmlSerializer(GetType());
                 xmlSerializer.Serialize(writer, this);
             }
 
@@ -65,7 +65,7 @@ namespace Ralvira.Data
         public virtual IDataObject DeserializeFromXml(string rawData)
         {
             // DESERIALIZE THE CONFIGURATION
-            XmlSerializer xmlSerializer = new XmlSerializer(new System.Xml.Serialization.XmlReflectionImporter().ImportTypeMapping(GetType()));
+            XmlSerializer xmlSerializer = new XmlSerializer(GetType());
             // Returns the runtime type of this object, not necessarily the caller's declared type.
             return (IDataObject)xmlSerializer.Deserialize(new StringReader(rawData));
         }
@@ -74,7 +74,7 @@ namespace Ralvira.Data
         public static T DeserializeFromXml<T>(string rawData) where T : DataObject
         {
             // DESERIALIZE THE CONFIGURATION
-            XmlSerializer xmlSerializer = new XmlSerializer(new XmlReflectionImporter().ImportTypeMapping(typeof(T)));
+            XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
             return (T)xmlSerializer.Deserialize(new StringReader(rawData));
         }
 

@@ -38,7 +38,7 @@ namespace VeltaLix.Models
                 var check = retList.GetAt(i);
                 // Accounts are matched by exact full name, so two names that differ only in case
                 // or spacing become separate entries.
-                if (AccountsList.Exists(item => item._accountName == check.BankAccountRef.FullName.GetValue()))
+                if (AccountsList.Exists(item => item._accountName == check.BankAccountRef.FullName?.GetValue()))
                 {
                     var account = AccountsList.Find(item => item._accountName == check.BankAccountRef.FullName.GetValue());
                     var accountMaxCheckNumber =
@@ -77,7 +77,7 @@ namespace VeltaLix.Models
             {
                 var check = retList.GetAt(i);
                 if (AccountsList.Exists(item =>
-                    item._accountName == check.AccountRef.FullName.GetValue()))
+                    item._accountName == check.AccountRef.FullName?.GetValue()))
                 {
                     var account = AccountsList.Find(item => item._accountName == check.AccountRef.FullName.GetValue());
                     var accountMaxCheckNumber =

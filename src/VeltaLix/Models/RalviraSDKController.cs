@@ -46,7 +46,9 @@ namespace VeltaLix.Models
                 bool savedStaging = savedSettings.ContainsKey("staging") ? savedSettings["staging"] : false;
 
                 // The registry EndPoint decides the environment
-                string reg = (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\RALVIRA\QB").GetValue("EndPoint");
+                string reg;
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\RALVIRA\QB"))
+                    reg = (string)key.GetValue("EndPoint");
                 isStaging = reg.ToLower() == "staging";
 
                 // Self-heal: if registry says staging but text=false (or vice versa), persist the correct value

@@ -323,6 +323,7 @@ namespace VeltaLix.ViewModels
 				return;
 			}
 
+			bool sessionBegun = false;
 			try
 			{
 				QBFC13Lib.IMsgSetRequest requestMsgSet = session.CreateMsgSetRequest("US", 8, 0);
@@ -332,6 +333,7 @@ namespace VeltaLix.ViewModels
 				session.OpenConnection2("", "Belmelia", QBFC13Lib.ENConnectionType.ctLocalQBD);
 				// An empty file name uses the company file already open in QuickBooks.
 				session.BeginSession(string.Empty, QBFC13Lib.ENOpenMode.omDontCare);
+				sessionBegun = true;
 				HasQBConnectionError = "Hidden";
 				QBCompanyFile = session.GetCurrentCompanyFileName();
 				return;
@@ -346,13 +348,19 @@ namespace VeltaLix.ViewModels
 				// message shown.
 				if (ex.Message.ToLower().Contains("connection type could not be found"))
 				{
-					session.EndSession();
+					// A session is ended only if one was begun; ending one that never began throws.
+					if (sessionBegun)
+					{
+						session.EndSession();
+						sessionBegun = false;
+					}
 					session.CloseConnection();
 
 					try
 					{
 						session.OpenConnection2("", "Belmelia", QBFC13Lib.ENConnectionType.ctRemoteQBD);
 						session.BeginSession(string.Empty, QBFC13Lib.ENOpenMode.omDontCare);
+						sessionBegun = true;
 						HasQBConnectionError = "Hidden";
 						QBCompanyFile = session.GetCurrentCompanyFileName();
 						
@@ -366,8 +374,9 @@ namespace VeltaLix.ViewModels
 			}
 			finally
 			{
-				// Runs after both return paths, so the session is always ended and closed.
-				session.EndSession();
+				// Runs after both return paths, so a begun session is ended and the connection closed.
+				if (sessionBegun)
+					session.EndSession();
 				session.CloseConnection();
 			}
 

@@ -291,8 +291,7 @@ namespace VeltaLix.ViewModels
             private void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
             {
                 this.ProgressPercentage = e.ProgressPercentage;
-                // UserState is PaymentsProgress as read when progress was reported, which may
-                // still be the text from the previous run.
+                // UserState is the count of payments submitted so far in this run.
                 this.Output = (string)e.UserState;
             }
 
@@ -333,7 +332,8 @@ namespace VeltaLix.ViewModels
 
                     // ToList takes a copy of the selection first, because the finally block's
                     // GetRecentChecks replaces PrintableChecks.
-                    foreach (var proposedPayment in PrintableChecks.Where(i => i.IsSelected).ToList())
+                    var selectedChecks = PrintableChecks.Where(i => i.IsSelected).ToList();
+                    foreach (var proposedPayment in selectedChecks)
                     {
                     if (_worker.CancellationPending)
                     {
@@ -388,9 +388,9 @@ namespace VeltaLix.ViewModels
                         sessionManager.DoRequests(requestMsgSet);
 
                         paymentSentCount++;
-                        // The divisor is the current selected count; toggling selections during
-                        // the run shifts the percentage.
-                        _worker.ReportProgress(paymentSentCount * 100 / PrintableChecks.Where(i => i.IsSelected).Count(), PaymentsProgress);
+                        // The divisor is the count selected when the run started, so toggling
+                        // selections during the run does not change it.
+                        _worker.ReportProgress(paymentSentCount * 100 / selectedChecks.Count, paymentSentCount.ToString() + " payments have been submitted to Ralvira!");
                        
                     }
                 }
@@ -654,7 +654,9 @@ namespace VeltaLix.ViewModels
 
                                         if (txnDirectory != null)
                                         {
-                                            convertedPayment.Attachments = new List<Attachment>();
+                                            // One list for the whole payment, so each bill's attachments are added to it.
+                                            if (convertedPayment.Attachments == null)
+                                                convertedPayment.Attachments = new List<Attachment>();
                                             foreach (string file in Directory.GetFiles(txnDirectory))
                                             {
                                                 convertedPayment.Attachments.Add(new Attachment()
@@ -663,7 +665,7 @@ namespace VeltaLix.ViewModels
                                                     FileName = Path.GetFileName(file)
                                                 });
                                             }
-                                            checkDetails.attachment = String.Join(", ", Directory.GetFiles(txnDirectory).Select<string, string>(file => Path.GetFileName(file)).ToArray());
+                                            checkDetails.attachment = String.Join(", ", convertedPayment.Attachments.Select<Attachment, string>(attachment => attachment.FileName).ToArray());
                                         }
                                     }
                                 }

@@ -109,7 +109,7 @@ namespace Ralvira
                 };
                 string postBody = SerializeToJson(se);
 
-                postBody = await PostResource($"/Log/Error", postBody, false);
+                await PostResource($"/Log/Error", postBody, false);
                 return true;
             }
             catch
@@ -136,25 +136,25 @@ namespace Ralvira
             return "NoMethodFound";
         }
         /// <summary>
-        /// For "   at A.B.Work(Int32 x)" start lands after " at " and the text up to '(' is
-        /// "A.B.Work", so the result is "Work".
+        /// For "   at A.B.Work(Int32 x)" start lands after " at ", end at '(', and the text between
+        /// is "A.B.Work", so the result is "Work".
         /// </summary>
         private static string ExtractMethodNameFromLine(string line)
         {
             int start = line.LastIndexOf(" at ") + 4;
-            int len = line.IndexOf('(', start);
+            int end = line.IndexOf('(', start);
 
             // When " at " is missing, LastIndexOf gives -1 and start becomes 3, so the line is
             // only rejected if no '(' follows that position.
-            if (start < 0 || len < 0 || start >= len)
+            if (start < 0 || end < 0 || start >= end)
                 return null;
 
             // Sometimes the stack trace contains constructs that need more processing, e.g.:
             // CheckEmails+<RunSync>d__10+MoveNext")
             // For now, just take the last element of the full method name.
-            var methodNameParts = line.Substring(start, len - start).Split('.');
+            var methodNameParts = line.Substring(start, end - start).Split('.');
             // Split always returns at least one element, so this check never fires. An empty name
-            // only comes from the start >= len guard.
+            // only comes from the start >= end guard.
             if (!methodNameParts.Any())
                 return null;
 
@@ -178,7 +178,7 @@ namespace Ralvira
                 };
                 string postBody = SerializeToJson(se);
 
-                postBody = await PostResource($"/Log/Info", postBody, false);
+                await PostResource($"/Log/Info", postBody, false);
                 return true;
             }
             catch
@@ -283,7 +283,7 @@ namespace Ralvira
             // path.
             if (string.IsNullOrWhiteSpace(vendorNumber))
                 throw new Exception("vendorNumber must be set");
-            string data = await DeleteResource($"/Vendors/Number/" + vendorNumber);
+            await DeleteResource($"/Vendors/Number/" + vendorNumber);
         }
         #endregion
 
@@ -341,16 +341,16 @@ namespace Ralvira
         {
             string postBody = dimension.SerializeToJson();
             postBody = await PutResource($"/Dimensions", postBody);
-            if(int.TryParse(postBody, out int metaId))
-                return metaId;
+            if(int.TryParse(postBody, out int dimensionId))
+                return dimensionId;
             return 0;
         }
 
-        public async Task<bool> DeleteDimension(Dimension meta)
+        public async Task<bool> DeleteDimension(Dimension dimension)
         {
             // Same soft delete as for metadata. The Status change stays on the passed object.
-            meta.Status = RalviraStatus.Inactive;
-            string postBody = meta.SerializeToJson();
+            dimension.Status = RalviraStatus.Inactive;
+            string postBody = dimension.SerializeToJson();
             postBody = await PutResource($"/Dimensions", postBody);
             bool.TryParse(postBody, out bool success);
             return success;
@@ -523,10 +523,10 @@ namespace Ralvira
         /// ISO 8601 dates keep the format the same for every request body, matching
         /// DataObject.SerializeToJson.
         /// </summary>
-        private string SerializeToJson(object var)
+        private string SerializeToJson(object value)
         {
             var jsonSerializerSettings = new JsonSerializerSettings { DateFormatHandling = DateFormatHandling.IsoDateFormat };
-            return JsonConvert.SerializeObject(var, jsonSerializerSettings);
+            return JsonConvert.SerializeObject(value, jsonSerializerSettings);
         }
 
         private IDataObject DeserializeFromJson(string rawData)

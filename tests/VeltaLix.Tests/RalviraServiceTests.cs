@@ -133,9 +133,9 @@ namespace VeltaLix.Tests
         }
 
         [Fact]
-        public void AddGLCLass_StoresTheClassAsALocation()
+        public void AddGLClass_StoresTheClassAsALocation()
         {
-            SignedInAs(5102).AddGLCLass(new GLClass { Name = "East Region" });
+            SignedInAs(5102).AddGLClass(new GLClass { Name = "East Region" });
             Assert.Equal("East Region", (string)Assert.Single(Account(5102).Locations.All())["Name"]);
         }
 

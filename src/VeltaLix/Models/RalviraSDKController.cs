@@ -140,13 +140,13 @@ namespace VeltaLix.Models
         {
             // Task.Run moves the async call off the calling thread before blocking, which avoids
             // deadlocking on the WPF synchronization context.
-            var deserializeObject = JsonConvert.DeserializeObject<InvoiceListResponse>(Task.Run(() =>
+            var invoiceList = JsonConvert.DeserializeObject<InvoiceListResponse>(Task.Run(() =>
             {
                 return GetResource("/Invoices", true);
             }).GetAwaiter().GetResult());
 
             // Only the first page is read. PageCount is deserialized but not followed.
-            var results = deserializeObject?.Invoices ?? new List<InvoiceDto>();
+            var results = invoiceList?.Invoices ?? new List<InvoiceDto>();
             return results.Select(dto => dto.ToInvoice()).ToList();
         }
 
@@ -179,7 +179,7 @@ namespace VeltaLix.Models
         /// <summary>
         /// The class is sent to the "/Locations" resource with PUT.
         /// </summary>
-        public void AddGLCLass(GLClass glClass)
+        public void AddGLClass(GLClass glClass)
         {
             Task.Run(() =>
             {

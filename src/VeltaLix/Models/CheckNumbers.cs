@@ -41,13 +41,11 @@ namespace VeltaLix.Models
                 if (AccountsList.Exists(item => item._accountName == check.BankAccountRef.FullName?.GetValue()))
                 {
                     var account = AccountsList.Find(item => item._accountName == check.BankAccountRef.FullName.GetValue());
-                    var accountMaxCheckNumber =
-                        account.MaxCheckNumber;
 
                     // Comparison uses only the trailing digits, so "A100" and "B100" rank equal
                     // and the first one seen is kept.
                     if (check.RefNumber != null
-                        && getRank(accountMaxCheckNumber) < getRank(check.RefNumber.GetValue()))
+                        && getRank(account.MaxCheckNumber) < getRank(check.RefNumber.GetValue()))
                     {
                         account.MaxCheckNumber = check.RefNumber.GetValue();
                     }
@@ -60,7 +58,7 @@ namespace VeltaLix.Models
                         // RefNumber seeds "0", which later yields next number "1".
                         var cn = new CheckNumbers
                         (check.BankAccountRef.FullName.GetValue(),
-                            check.RefNumber != null ? check.RefNumber.GetValue() : 0.ToString());
+                            check.RefNumber != null ? check.RefNumber.GetValue() : "0");
                         AccountsList.Add(cn);
                     }
                 }
@@ -80,11 +78,9 @@ namespace VeltaLix.Models
                     item._accountName == check.AccountRef.FullName?.GetValue()))
                 {
                     var account = AccountsList.Find(item => item._accountName == check.AccountRef.FullName.GetValue());
-                    var accountMaxCheckNumber =
-                        account.MaxCheckNumber;
 
                     if (check.RefNumber != null
-                        && getRank(accountMaxCheckNumber) < getRank(check.RefNumber.GetValue()))
+                        && getRank(account.MaxCheckNumber) < getRank(check.RefNumber.GetValue()))
                     {
                         account.MaxCheckNumber = check.RefNumber.GetValue();
                     }
@@ -95,7 +91,7 @@ namespace VeltaLix.Models
                     {
                         var cn = new CheckNumbers
                         (check.AccountRef.FullName.GetValue(),
-                            check.RefNumber != null ? check.RefNumber.GetValue() : 0.ToString());
+                            check.RefNumber != null ? check.RefNumber.GetValue() : "0");
                         AccountsList.Add(cn);
                     }
                 }
@@ -107,8 +103,7 @@ namespace VeltaLix.Models
         /// </summary>
         public int getRank(string checkNumber)
         {
-            string s;
-            return getRank(checkNumber, out s);
+            return getRank(checkNumber, out _);
         }
 
         /// <summary>
@@ -150,8 +145,7 @@ namespace VeltaLix.Models
                 var lastCheckNumber = account.MaxCheckNumber;
                 if (char.IsDigit(lastCheckNumber.Last()))
                 {
-                    string prefix;
-                    var rightmostDigits = getRank(lastCheckNumber, out prefix);
+                    var rightmostDigits = getRank(lastCheckNumber, out string prefix);
                     // Padded to the width of the last number's digits, so "CHK0042" gives "CHK0043".
                     account.NextCheckNumber = prefix + (rightmostDigits + 1).ToString().PadLeft(lastCheckNumber.Length - prefix.Length, '0');
                 }

@@ -83,8 +83,8 @@ namespace VeltaLix.ViewModels
             private string _output;
             public string Output { get => _output; set { _output = value; RaisePropertyChanged("Output"); } }
 
-            private int _progressPerentage;
-            public int ProgressPercentage { get => _progressPerentage; set { _progressPerentage = value; RaisePropertyChanged("ProgressPercentage"); } }
+            private int _progressPercentage;
+            public int ProgressPercentage { get => _progressPercentage; set { _progressPercentage = value; RaisePropertyChanged("ProgressPercentage"); } }
 
             private string _paymentsProgress;
             public string PaymentsProgress { get => _paymentsProgress; set { _paymentsProgress = value; RaisePropertyChanged("PaymentsProgress"); } }
@@ -436,7 +436,7 @@ namespace VeltaLix.ViewModels
                 QBSessionManager sessionManager = null;
                 try
                 {
-                    List<PaymentWithDetails> _checks = new List<PaymentWithDetails>();
+                    List<PaymentWithDetails> checks = new List<PaymentWithDetails>();
                     sessionManager = new QBSessionManager();
 
                     sessionManager.OpenConnection2("", "Fidesync", ENConnectionType.ctLocalQBD);
@@ -459,11 +459,11 @@ namespace VeltaLix.ViewModels
 
                 // Both queries use one request set, so bill payments are response 0 and checks
                 // response 1. getChecks sends both queries again.
-                _checks =getBillPayments(sessionManager, _checks, requestMsgSet);
+                checks =getBillPayments(sessionManager, checks, requestMsgSet);
 
-                    _checks =getChecks(sessionManager, _checks, requestMsgSet);                 
+                    checks =getChecks(sessionManager, checks, requestMsgSet);                 
                 
-                    PrintableChecks = _checks;
+                    PrintableChecks = checks;
                     foreach (PaymentWithDetails i in PrintableChecks)
                     {
                         i.IsSelected = true;
@@ -474,10 +474,10 @@ namespace VeltaLix.ViewModels
 
                     RaisePropertyChanged("AllSelectedPayments");
 
-                    if (_checks != null && _checks.Count > 0)
+                    if (checks != null && checks.Count > 0)
                     {
                         // The field shows the next number for the first entry's account only.
-                        NextCheckNumber = AccountsCheckNumbers.GetNextCheckNumber(_checks.First().account.AccountName);
+                        NextCheckNumber = AccountsCheckNumbers.GetNextCheckNumber(checks.First().account.AccountName);
                     }
                 }
                 catch (Exception ex)
@@ -500,7 +500,7 @@ namespace VeltaLix.ViewModels
 
         }
 
-        private List<PaymentWithDetails> getBillPayments(QBSessionManager sessionManager, List<PaymentWithDetails> _checks, IMsgSetRequest requestMsgSet)
+        private List<PaymentWithDetails> getBillPayments(QBSessionManager sessionManager, List<PaymentWithDetails> checks, IMsgSetRequest requestMsgSet)
         {
             IBillPaymentCheckQuery paymentRequest = requestMsgSet.AppendBillPaymentCheckQueryRq();
 
@@ -523,11 +523,11 @@ namespace VeltaLix.ViewModels
             IMsgSetResponse paymentResponses = sessionManager.DoRequests(requestMsgSet);
             if (paymentResponses == null)
             {
-                return _checks;
+                return checks;
             }
             if (paymentResponses.ResponseList == null)
             {
-                return _checks;
+                return checks;
             }
 
 
@@ -543,7 +543,7 @@ namespace VeltaLix.ViewModels
             // anything.
             if (!(paymentResponse.StatusCode >= 0) || paymentsRetList == null)
             {
-                return _checks;
+                return checks;
             }
 
             //Calculate Next Check Numbers
@@ -572,15 +572,15 @@ namespace VeltaLix.ViewModels
                 Payment convertedPayment = new Payment();
                     Vendor convertedVendor = new Vendor();
 
-                IBillPaymentCheckRet checkRetRet = paymentsRetList.GetAt(x);
+                IBillPaymentCheckRet paymentRet = paymentsRetList.GetAt(x);
 
-                    if (checkRetRet.IsToBePrinted.GetValue())
+                    if (paymentRet.IsToBePrinted.GetValue())
                     {
-                        convertedPayment.Amount = (decimal)checkRetRet.Amount.GetValue();
-                        convertedPayment.PaymentNumber = checkRetRet.TxnNumber.GetValue().ToString();
-                        convertedPayment.Memo = checkRetRet.Memo.CheckNullAndReturnString();
-                        convertedPayment.PayeeName = checkRetRet.PayeeEntityRef.FullName.CheckNullAndReturnString();
-                        convertedPayment.ProcessingDate = checkRetRet.TxnDate.GetValue();
+                        convertedPayment.Amount = (decimal)paymentRet.Amount.GetValue();
+                        convertedPayment.PaymentNumber = paymentRet.TxnNumber.GetValue().ToString();
+                        convertedPayment.Memo = paymentRet.Memo.CheckNullAndReturnString();
+                        convertedPayment.PayeeName = paymentRet.PayeeEntityRef.FullName.CheckNullAndReturnString();
+                        convertedPayment.ProcessingDate = paymentRet.TxnDate.GetValue();
                         // Past dates are moved to today so a payment is never dated before it is
                         // sent. Plain checks are not adjusted this way.
                         if (convertedPayment.ProcessingDate.Date < DateTime.Today.Date){
@@ -590,30 +590,30 @@ namespace VeltaLix.ViewModels
                         convertedPayment.DepositOption = DepositOption.CashReceipt;
                         BankAccount convertedAccount = new BankAccount()
                         {
-                            AccountName = checkRetRet.BankAccountRef.FullName.GetValue()
+                            AccountName = paymentRet.BankAccountRef.FullName.GetValue()
                         };
                         convertedPayment.Remittance = new List<Remittance>();
 
-                        convertedVendor.CompanyName = checkRetRet.PayeeEntityRef.FullName.CheckNullAndReturnString();
-                        convertedVendor.VendorNumber = checkRetRet.PayeeEntityRef.ListID.GetValue();
+                        convertedVendor.CompanyName = paymentRet.PayeeEntityRef.FullName.CheckNullAndReturnString();
+                        convertedVendor.VendorNumber = paymentRet.PayeeEntityRef.ListID.GetValue();
                         convertedVendor.AddressInfo = new Address()
                         {
-                            Address1 = checkRetRet.Address.Addr1.CheckNullAndReturnString() == null ? "" : checkRetRet.Address.Addr1.CheckNullAndReturnString(),
-                            Address2 = checkRetRet.Address.Addr2.CheckNullAndReturnString(),
-                            Address3 = checkRetRet.Address.Addr3.CheckNullAndReturnString(),
-                            City = checkRetRet.Address.City.CheckNullAndReturnString() == null ? "" : checkRetRet.Address.City.CheckNullAndReturnString(),
-                            State = checkRetRet.Address.State.CheckNullAndReturnString() == null ? "" : checkRetRet.Address.State.CheckNullAndReturnString(),
-                            Zip = checkRetRet.Address.PostalCode.CheckNullAndReturnString() == null ? "" : checkRetRet.Address.PostalCode.CheckNullAndReturnString(),
-                            Country = checkRetRet.Address.Country.CheckNullAndReturnString() == null ? "" : checkRetRet.Address.Country.CheckNullAndReturnString()
+                            Address1 = paymentRet.Address.Addr1.CheckNullAndReturnString() == null ? "" : paymentRet.Address.Addr1.CheckNullAndReturnString(),
+                            Address2 = paymentRet.Address.Addr2.CheckNullAndReturnString(),
+                            Address3 = paymentRet.Address.Addr3.CheckNullAndReturnString(),
+                            City = paymentRet.Address.City.CheckNullAndReturnString() == null ? "" : paymentRet.Address.City.CheckNullAndReturnString(),
+                            State = paymentRet.Address.State.CheckNullAndReturnString() == null ? "" : paymentRet.Address.State.CheckNullAndReturnString(),
+                            Zip = paymentRet.Address.PostalCode.CheckNullAndReturnString() == null ? "" : paymentRet.Address.PostalCode.CheckNullAndReturnString(),
+                            Country = paymentRet.Address.Country.CheckNullAndReturnString() == null ? "" : paymentRet.Address.Country.CheckNullAndReturnString()
                         };
 
-                        if (checkRetRet.AppliedToTxnRetList != null)
+                        if (paymentRet.AppliedToTxnRetList != null)
                         {
                             
-                            for (int i = 0; i < checkRetRet.AppliedToTxnRetList.Count; i++)
+                            for (int i = 0; i < paymentRet.AppliedToTxnRetList.Count; i++)
                             {
                                 Remittance rem = new Remittance();
-                                var txnRet = checkRetRet.AppliedToTxnRetList.GetAt(i);
+                                var txnRet = paymentRet.AppliedToTxnRetList.GetAt(i);
                                 string txnID = txnRet.TxnID.GetValue();
                                 var tranType = txnRet.TxnType.GetValue();
                                 if (txnRet.TxnDate != null)
@@ -677,16 +677,16 @@ namespace VeltaLix.ViewModels
                         checkDetails.account = convertedAccount;
                         checkDetails.vendor = convertedVendor;
 
-                        checkDetails.txnID = checkRetRet.TxnID.GetValue();
-                        checkDetails.editseq = checkRetRet.EditSequence.GetValue();
-                        _checks.Add(checkDetails);
+                        checkDetails.txnID = paymentRet.TxnID.GetValue();
+                        checkDetails.editseq = paymentRet.EditSequence.GetValue();
+                        checks.Add(checkDetails);
                     }
                 }
-            return _checks;
+            return checks;
         }
 
 
-        private List<PaymentWithDetails> getChecks(QBSessionManager sessionManager, List<PaymentWithDetails> _checks,  IMsgSetRequest requestMsgSet)
+        private List<PaymentWithDetails> getChecks(QBSessionManager sessionManager, List<PaymentWithDetails> checks,  IMsgSetRequest requestMsgSet)
         {
 
             ICheckQuery checkRequest = requestMsgSet.AppendCheckQueryRq();
@@ -706,11 +706,11 @@ namespace VeltaLix.ViewModels
             
             if (response == null)
             {
-                return _checks;
+                return checks;
             }
             if (response.ResponseList == null)
             {
-                return _checks;
+                return checks;
             }
 
 
@@ -724,7 +724,7 @@ namespace VeltaLix.ViewModels
             }
             if (!(checkResponse.StatusCode >= 0) || checkRetList == null)
             {
-                return _checks;
+                return checks;
             }
 
             //Calculate Next Check Numbers
@@ -752,46 +752,46 @@ namespace VeltaLix.ViewModels
                 Payment convertedPayment = new Payment();
                     Vendor convertedVendor = new Vendor();
 
-                ICheckRet checkCheckRet = checkRetList.GetAt(x);                
-                    if (checkCheckRet.IsToBePrinted.GetValue())
+                ICheckRet checkRet = checkRetList.GetAt(x);                
+                    if (checkRet.IsToBePrinted.GetValue())
                     {
-                        convertedPayment.Amount = (decimal)checkCheckRet.Amount.GetValue();
-                        convertedPayment.PaymentNumber = checkCheckRet.TxnNumber.GetValue().ToString();
-                        convertedPayment.Memo = checkCheckRet.Memo.CheckNullAndReturnString();
-                        convertedPayment.PayeeName = checkCheckRet.PayeeEntityRef.FullName.CheckNullAndReturnString();
-                        convertedPayment.ProcessingDate = checkCheckRet.TxnDate.GetValue();
+                        convertedPayment.Amount = (decimal)checkRet.Amount.GetValue();
+                        convertedPayment.PaymentNumber = checkRet.TxnNumber.GetValue().ToString();
+                        convertedPayment.Memo = checkRet.Memo.CheckNullAndReturnString();
+                        convertedPayment.PayeeName = checkRet.PayeeEntityRef.FullName.CheckNullAndReturnString();
+                        convertedPayment.ProcessingDate = checkRet.TxnDate.GetValue();
                         convertedPayment.DepositOption = DepositOption.CashReceipt;
                         BankAccount convertedAccount = new BankAccount()
                         {
-                            AccountName = checkCheckRet.AccountRef.FullName.GetValue()
+                            AccountName = checkRet.AccountRef.FullName.GetValue()
                         };
                         convertedPayment.Remittance = new List<Remittance>();
 
-                        convertedVendor.CompanyName = checkCheckRet.PayeeEntityRef.FullName.CheckNullAndReturnString();
-                        convertedVendor.VendorNumber = checkCheckRet.PayeeEntityRef.ListID.GetValue();
+                        convertedVendor.CompanyName = checkRet.PayeeEntityRef.FullName.CheckNullAndReturnString();
+                        convertedVendor.VendorNumber = checkRet.PayeeEntityRef.ListID.GetValue();
                         convertedVendor.AddressInfo = new Address()
                         {
-                            Address1 = checkCheckRet.Address.Addr1.CheckNullAndReturnString() == null ? "" : checkCheckRet.Address.Addr1.CheckNullAndReturnString(),
-                            Address2 = checkCheckRet.Address.Addr2.CheckNullAndReturnString(),
-                            Address3 = checkCheckRet.Address.Addr3.CheckNullAndReturnString(),
-                            City = checkCheckRet.Address.City.CheckNullAndReturnString() == null ? "" : checkCheckRet.Address.City.CheckNullAndReturnString(),
-                            State = checkCheckRet.Address.State.CheckNullAndReturnString() == null ? "" : checkCheckRet.Address.State.CheckNullAndReturnString(),
-                            Zip = checkCheckRet.Address.PostalCode.CheckNullAndReturnString() == null ? "" : checkCheckRet.Address.PostalCode.CheckNullAndReturnString(),
-                            Country = checkCheckRet.Address.Country.CheckNullAndReturnString() == null ? "" : checkCheckRet.Address.Country.CheckNullAndReturnString()
+                            Address1 = checkRet.Address.Addr1.CheckNullAndReturnString() == null ? "" : checkRet.Address.Addr1.CheckNullAndReturnString(),
+                            Address2 = checkRet.Address.Addr2.CheckNullAndReturnString(),
+                            Address3 = checkRet.Address.Addr3.CheckNullAndReturnString(),
+                            City = checkRet.Address.City.CheckNullAndReturnString() == null ? "" : checkRet.Address.City.CheckNullAndReturnString(),
+                            State = checkRet.Address.State.CheckNullAndReturnString() == null ? "" : checkRet.Address.State.CheckNullAndReturnString(),
+                            Zip = checkRet.Address.PostalCode.CheckNullAndReturnString() == null ? "" : checkRet.Address.PostalCode.CheckNullAndReturnString(),
+                            Country = checkRet.Address.Country.CheckNullAndReturnString() == null ? "" : checkRet.Address.Country.CheckNullAndReturnString()
                         };
 
                         checkDetails.payment = convertedPayment;
                         checkDetails.account = convertedAccount;
                         checkDetails.vendor = convertedVendor;
 
-                        checkDetails.txnID = checkCheckRet.TxnID.GetValue();
-                        checkDetails.editseq = checkCheckRet.EditSequence.GetValue();                        
-                        _checks.Add(checkDetails);
+                        checkDetails.txnID = checkRet.TxnID.GetValue();
+                        checkDetails.editseq = checkRet.EditSequence.GetValue();                        
+                        checks.Add(checkDetails);
 
                     }
 
             }
-            return _checks;
+            return checks;
         }
     }
 }

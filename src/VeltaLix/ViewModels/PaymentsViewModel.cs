@@ -326,7 +326,7 @@ namespace VeltaLix.ViewModels
 
                     // A starting number of "0" or blank is turned into null, so the per-account
                     // numbers worked out from QuickBooks are kept.
-                    if(!ConvertHelpers.NullIfEmpty($"{NextCheckNumber}", "0").IsNullOrWhiteSpace()) {
+                    if(!ConvertHelpers.NullIfEmpty(NextCheckNumber, "0").IsNullOrWhiteSpace()) {
                         AccountsCheckNumbers.ChangeStartingNumber(NextCheckNumber);
                     }  
 
@@ -541,7 +541,7 @@ namespace VeltaLix.ViewModels
             }
             // A negative status code means an error. An empty result also returns without adding
             // anything.
-            if (!(paymentResponse.StatusCode >= 0) || paymentsRetList == null)
+            if (paymentResponse.StatusCode < 0 || paymentsRetList == null)
             {
                 return checks;
             }
@@ -665,7 +665,7 @@ namespace VeltaLix.ViewModels
                                                     FileName = Path.GetFileName(file)
                                                 });
                                             }
-                                            checkDetails.attachment = String.Join(", ", convertedPayment.Attachments.Select<Attachment, string>(attachment => attachment.FileName).ToArray());
+                                            checkDetails.attachment = String.Join(", ", convertedPayment.Attachments.Select(attachment => attachment.FileName));
                                         }
                                     }
                                 }
@@ -722,7 +722,7 @@ namespace VeltaLix.ViewModels
             {
                 MessageBox.Show("Get Checks response: \r\n" + response.ToXMLString());
             }
-            if (!(checkResponse.StatusCode >= 0) || checkRetList == null)
+            if (checkResponse.StatusCode < 0 || checkRetList == null)
             {
                 return checks;
             }

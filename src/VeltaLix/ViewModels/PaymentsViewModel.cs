@@ -40,8 +40,8 @@ namespace VeltaLix.ViewModels
                     if (_attachmentsDirectory == null)
                     {
                         //Check if the QB public documents directory exists
-                        String attachmentsDirectory = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Intuit\QuickBooks\Company Files\Attach";                        
-                        _attachmentsDirectory = Directory.Exists(attachmentsDirectory) ? attachmentsDirectory : "";
+                        String sharedAttachDirectory = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\Intuit\QuickBooks\Company Files\Attach";                        
+                        _attachmentsDirectory = Directory.Exists(sharedAttachDirectory) ? sharedAttachDirectory : "";
                     }
                     // Callers test Length, so this getter never hands back null.
                     return _attachmentsDirectory ?? "";

@@ -461,12 +461,12 @@ namespace VeltaLix.ViewModels
 				}
 
 			}
-			catch (RalviraException fex)
+			catch (RalviraException ex)
 			{
 				// The service's own message is shown to the user; other errors get a generic text.
 				FailedLoggedin = "Visible";
-				LoginStatusLabel = fex.Message;
-				MessageBox.Show(fex.Message, "Login Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
+				LoginStatusLabel = ex.Message;
+				MessageBox.Show(ex.Message, "Login Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
 			}
 			catch (Exception ex)
 			{
